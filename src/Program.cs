@@ -1,0 +1,25 @@
+using QuestPDF.Infrastructure;
+using System;
+using System.Diagnostics.Tracing;
+using System.Net.Http.Headers;
+using System.Runtime.InteropServices.ComTypes;
+using System.Runtime.Remoting.Channels;
+using System.Security.Policy;
+using System.Windows.Forms;
+
+namespace Welnovel
+{
+    static class Program
+    {
+        [STAThread]
+        static void Main()
+        {
+            // QuestPDF refuses to generate documents until a license type is set, so it is set
+            // before the first form opens.
+            QuestPDF.Settings.License = LicenseType.Professional;
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.Run(new Form1());
+        }
+    }
+}
