@@ -11,14 +11,14 @@ namespace Welnovel.Services
 {
     public class CompanyService
     {
-        private const string BaseUrl = "https://webapi.ledger-portal.example/api/";
+        private static string BaseUrl => Properties.Settings.Default.ApiBaseUrl;
         private static readonly HttpClient _httpClient = new HttpClient();
 
         public async Task<bool> CheckCompanyClientLimitAsync(int companyMasterId)
         {
             try
             {
-                string url = "https://webapi.ledger-portal.example/api/Company/CheckCompanyClientLimit/";
+                string url = BaseUrl + "Company/CheckCompanyClientLimit/";
 
                 var requestBody = new { CompanyMasterId = companyMasterId };
                 string json = JsonConvert.SerializeObject(requestBody);
@@ -49,7 +49,7 @@ namespace Welnovel.Services
         {
             try
             {
-                string url = "https://webapi.ledger-portal.example/api/Client/LoadClientNameByCompanyId/";
+                string url = BaseUrl + "Client/LoadClientNameByCompanyId/";
 
                 var requestBody = new { CompanyMasterId = companyMasterId };
                 string json = JsonConvert.SerializeObject(requestBody);

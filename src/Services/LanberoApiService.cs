@@ -17,7 +17,7 @@ namespace Welnovel.Services
         /// <summary>
         /// Must end with "/" because the endpoint paths below are appended with no separator.
         /// </summary>
-        public string baseurl = "https://webapi.ledger-portal.example/api/";
+        public string baseurl = Properties.Settings.Default.ApiBaseUrl;
 
         public async Task<bool> CreateNewBalancesheetAsync(BalanceSheetData model)
         {

@@ -1,0 +1,107 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Newtonsoft.Json.Linq;
+using Welnovel.Models;
+using Welnovel.Services;
+
+namespace Welnovel
+{
+    /// <summary>
+    /// The main window: log in to the back office, see the company's clients and financial years,
+    /// add a client by its Tally company name and sync a client's year from Tally.
+    /// </summary>
+    public partial class Form1 : Form
+    {
+        private readonly string _apiBaseUrl = Properties.Settings.Default.ApiBaseUrl;
+        private readonly CompanyService _companyService = new CompanyService();
+        private int _companyMasterId;
+
+        public Form1()
+        {
+            InitializeComponent();
+        }
+
+        private async void btnLogin_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                LoginResponse response;
+                using (var authService = new AuthService(_apiBaseUrl))
+                    response = await authService.LoginAsync(txtUserName.Text, txtPassword.Text);
+
+                if (response.status != true)
+                {
+                    lblStatus.Text = response.message;
+                    return;
+                }
+
+                _companyMasterId = (response.data as JObject)?["companymasterid"]?.Value<int>() ?? 0;
+                await LoadClientsAsync();
+
+                var years = await new FinancialYearService(_apiBaseUrl).LoadFinancialYearsAsync();
+                cmbYears.DataSource = years;
+                cmbYears.SelectedItem = years.FirstOrDefault(y => y.iscurrentyear);
+                lblStatus.Text = response.message;
+            }
+            catch (Exception ex)
+            {
+                lblStatus.Text = ex.Message;
+            }
+        }
+
+        private async Task LoadClientsAsync()
+        {
+            cmbClients.DataSource = await _companyService.LoadCompanyListAsync(_companyMasterId);
+        }
+
+        private async void btnAddClient_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                if (!await _companyService.CheckCompanyClientLimitAsync(_companyMasterId))
+                {
+                    lblStatus.Text = "The company's client limit is reached.";
+                    return;
+                }
+
+                LoginResponse response;
+                using (var authService = new AuthService(_apiBaseUrl))
+                    response = await authService.CreateCompanyAndUserAsync(txtUserName.Text, txtPassword.Text, txtCompanyName.Text, _companyMasterId);
+
+                lblStatus.Text = response.message;
+                if (response.status == true) await LoadClientsAsync();
+            }
+            catch (Exception ex)
+            {
+                lblStatus.Text = ex.Message;
+            }
+        }
+
+        private async void btnSync_Click(object sender, EventArgs e)
+        {
+            if (!(cmbClients.SelectedItem is ClientModel client) || !(cmbYears.SelectedItem is FinancialYearModel year))
+            {
+                lblStatus.Text = "Log in and choose a client and a year first.";
+                return;
+            }
+
+            btnSync.Enabled = false;
+            lblStatus.Text = $"Syncing {client.tallyname} for {year.yearname}...";
+            try
+            {
+                await new TallyProgram().ProcessClientData(client.clientmasterid, client.tallyname, year);
+                lblStatus.Text = $"Sync of {client.tallyname} for {year.yearname} finished.";
+            }
+            catch (Exception ex)
+            {
+                lblStatus.Text = ex.Message;
+            }
+            finally
+            {
+                btnSync.Enabled = true;
+            }
+        }
+    }
+}
