@@ -23,12 +23,12 @@ namespace Welnovel.Services
 
             DateTime start = finStartDate;
 
-            // Walks month by month from the year start up to today, so a year that has not yet
-            // ended gives only the months so far; enddate only fills YearEndDate. With a start
-            // date of 1 Apr and a today of 15 Jun, this gives April, May and June. Because
+            // Walks month by month from the year start up to today or the year end, whichever
+            // comes first, so a year that has not yet ended gives only the months so far. With a
+            // start date of 1 Apr and a today of 15 Jun, this gives April, May and June. Because
             // AddMonths keeps the day, a start date on the 31st can clamp to the 30th and stay
             // there.
-            for (DateTime current = start; current <= today; current = current.AddMonths(1))
+            for (DateTime current = start; current <= today && current <= finEndDate; current = current.AddMonths(1))
             {
                 DateTime monthStart = new DateTime(current.Year, current.Month, 1);
                 // One day before the first of the next month; for February 2024 that is

@@ -13,7 +13,8 @@ namespace Welnovel.Tests
 {
     /// <summary>
     /// Starts the back-office replacement on a free local port, points ApiBaseUrl at it, and keeps
-    /// what it writes to its console so that tests can read the requests it took.
+    /// what it writes to its console so that tests can read the requests it took; starts the Tally
+    /// stand-in on localhost:9000, where TallyProgram asks.
     /// </summary>
     public sealed class StandIns : IDisposable
     {
@@ -25,7 +26,10 @@ namespace Welnovel.Tests
             int port = FreePort();
             Start("WebApi", port, _webApiLines);
             Properties.Settings.Default["ApiBaseUrl"] = $"http://localhost:{port}/api/";
+            TallyDataFolder = Path.Combine(Path.GetDirectoryName(Start("TallyServer", 9000, new List<string>())), "data");
         }
+
+        public string TallyDataFolder { get; }
 
         /// <summary>
         /// The JSON bodies that the back office took on this path (for example "/api/Job/CreateNewLedger")
@@ -44,7 +48,7 @@ namespace Welnovel.Tests
             }
         }
 
-        private void Start(string project, int port, List<string> lines)
+        private string Start(string project, int port, List<string> lines)
         {
             // tests/Welnovel.Tests/bin/<Configuration>/net48 -> the stand-in built beside it.
             var testDir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
@@ -71,7 +75,7 @@ namespace Welnovel.Tests
             {
                 try
                 {
-                    using (new TcpClient("localhost", port)) return;
+                    using (new TcpClient("localhost", port)) return dll;
                 }
                 catch (SocketException) when (waited < 30000)
                 {
