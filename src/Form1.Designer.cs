@@ -41,6 +41,9 @@ namespace Welnovel
             this.lblCompanyName = new System.Windows.Forms.Label();
             this.txtCompanyName = new System.Windows.Forms.TextBox();
             this.btnAddClient = new System.Windows.Forms.Button();
+            this.lblLedgerName = new System.Windows.Forms.Label();
+            this.txtLedgerName = new System.Windows.Forms.TextBox();
+            this.btnLedgerPdf = new System.Windows.Forms.Button();
             this.lblStatus = new System.Windows.Forms.Label();
             this.SuspendLayout();
             // 
@@ -138,9 +141,30 @@ namespace Welnovel
             this.btnAddClient.Text = "Add client";
             this.btnAddClient.Click += new System.EventHandler(this.btnAddClient_Click);
             // 
+            // lblLedgerName
+            // 
+            this.lblLedgerName.AutoSize = true;
+            this.lblLedgerName.Location = new System.Drawing.Point(12, 191);
+            this.lblLedgerName.Name = "lblLedgerName";
+            this.lblLedgerName.Text = "Ledger name";
+            // 
+            // txtLedgerName
+            // 
+            this.txtLedgerName.Location = new System.Drawing.Point(130, 188);
+            this.txtLedgerName.Name = "txtLedgerName";
+            this.txtLedgerName.Size = new System.Drawing.Size(200, 20);
+            // 
+            // btnLedgerPdf
+            // 
+            this.btnLedgerPdf.Location = new System.Drawing.Point(340, 186);
+            this.btnLedgerPdf.Name = "btnLedgerPdf";
+            this.btnLedgerPdf.Size = new System.Drawing.Size(110, 24);
+            this.btnLedgerPdf.Text = "Ledger PDF";
+            this.btnLedgerPdf.Click += new System.EventHandler(this.btnLedgerPdf_Click);
+            // 
             // lblStatus
             // 
-            this.lblStatus.Location = new System.Drawing.Point(12, 226);
+            this.lblStatus.Location = new System.Drawing.Point(12, 228);
             this.lblStatus.Name = "lblStatus";
             this.lblStatus.Size = new System.Drawing.Size(440, 40);
             this.lblStatus.Text = "Log in to see the clients.";
@@ -164,6 +188,9 @@ namespace Welnovel
             this.Controls.Add(this.lblCompanyName);
             this.Controls.Add(this.txtCompanyName);
             this.Controls.Add(this.btnAddClient);
+            this.Controls.Add(this.lblLedgerName);
+            this.Controls.Add(this.txtLedgerName);
+            this.Controls.Add(this.btnLedgerPdf);
             this.Controls.Add(this.lblStatus);
             this.Name = "Form1";
             this.Text = "Welnovel";
@@ -187,6 +214,9 @@ namespace Welnovel
         private System.Windows.Forms.Label lblCompanyName;
         private System.Windows.Forms.TextBox txtCompanyName;
         private System.Windows.Forms.Button btnAddClient;
+        private System.Windows.Forms.Label lblLedgerName;
+        private System.Windows.Forms.TextBox txtLedgerName;
+        private System.Windows.Forms.Button btnLedgerPdf;
         private System.Windows.Forms.Label lblStatus;
     }
 }

@@ -10,7 +10,8 @@ namespace Welnovel
 {
     /// <summary>
     /// The main window: log in to the back office, see the company's clients and financial years,
-    /// add a client by its Tally company name and sync a client's year from Tally.
+    /// add a client by its Tally company name, sync a client's year from Tally and print a ledger
+    /// account to PDF.
     /// </summary>
     public partial class Form1 : Form
     {
@@ -81,11 +82,7 @@ namespace Welnovel
 
         private async void btnSync_Click(object sender, EventArgs e)
         {
-            if (!(cmbClients.SelectedItem is ClientModel client) || !(cmbYears.SelectedItem is FinancialYearModel year))
-            {
-                lblStatus.Text = "Log in and choose a client and a year first.";
-                return;
-            }
+            if (!SelectedClientAndYear(out var client, out var year)) return;
 
             btnSync.Enabled = false;
             lblStatus.Text = $"Syncing {client.tallyname} for {year.yearname}...";
@@ -102,6 +99,48 @@ namespace Welnovel
             {
                 btnSync.Enabled = true;
             }
+        }
+
+        private async void btnLedgerPdf_Click(object sender, EventArgs e)
+        {
+            if (!SelectedClientAndYear(out var client, out var year)) return;
+
+            string path;
+            using (var dialog = new SaveFileDialog { Filter = "PDF files (*.pdf)|*.pdf", FileName = txtLedgerName.Text + ".pdf" })
+            {
+                if (dialog.ShowDialog(this) != DialogResult.OK) return;
+                path = dialog.FileName;
+            }
+
+            try
+            {
+                var request = new TallyRequestModel
+                {
+                    companyname = client.tallyname,
+                    clientmasterid = client.clientmasterid,
+                    financialyearid = year.financialyearid,
+                    yearstartdate = year.startdate.ToString("dd-MMM-yyyy"),
+                    yearenddate = year.enddate.ToString("dd-MMM-yyyy")
+                };
+                var ledger = await new TallyProgram().GetLedgerVouchers(request, txtLedgerName.Text);
+                var lines = LedgerVoucherParser.Parse(ledger.vouchers);
+                LedgerPdfBuilder.Generate(client.tallyname, "", "", txtLedgerName.Text, year.startdate, year.enddate,
+                    ledger.openingBalance, lines, ledger.closingBalance, path);
+                lblStatus.Text = "Ledger saved to " + path;
+            }
+            catch (Exception ex)
+            {
+                lblStatus.Text = ex.Message;
+            }
+        }
+
+        private bool SelectedClientAndYear(out ClientModel client, out FinancialYearModel year)
+        {
+            client = cmbClients.SelectedItem as ClientModel;
+            year = cmbYears.SelectedItem as FinancialYearModel;
+            if (client != null && year != null) return true;
+            lblStatus.Text = "Log in and choose a client and a year first.";
+            return false;
         }
     }
 }

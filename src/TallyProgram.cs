@@ -211,6 +211,77 @@ namespace Welnovel
             }
         }
 
+        /// <summary>
+        /// The "Ledger Vouchers" report of one ledger for the request's year, as Tally sends it,
+        /// with the ledger's opening and closing balances; Tally writes a debit balance as a
+        /// negative number.
+        /// </summary>
+        public async Task<(string vouchers, decimal openingBalance, decimal closingBalance)> GetLedgerVouchers(TallyRequestModel _request, string ledgerName)
+        {
+            await VerifyCompanyAccess(_request.companyname);
+
+            var xmlRequest = $@"
+<ENVELOPE>
+    <HEADER>
+        <VERSION>1</VERSION>
+        <TALLYREQUEST>Export</TALLYREQUEST>
+        <TYPE>Data</TYPE>
+        <ID>Ledger Vouchers</ID>
+    </HEADER>
+    <BODY>
+        <DESC>
+            <STATICVARIABLES>
+                <SVCURRENTCOMPANY>{EscapeXml(_request.companyname)}</SVCURRENTCOMPANY>
+                <SVEXPORTFORMAT>XML</SVEXPORTFORMAT>
+                <SVFROMDATE TYPE=""Date"">{_request.yearstartdate}</SVFROMDATE>
+                <SVTODATE TYPE=""Date"">{_request.yearenddate}</SVTODATE>
+                <LEDGERNAME>{EscapeXml(ledgerName)}</LEDGERNAME>
+            </STATICVARIABLES>
+        </DESC>
+    </BODY>
+</ENVELOPE>";
+
+            string vouchers = await SendRequestToTally(xmlRequest);
+
+            var balanceRequest = $@"
+<ENVELOPE>
+    <HEADER>
+        <VERSION>1</VERSION>
+        <TALLYREQUEST>Export</TALLYREQUEST>
+        <TYPE>Collection</TYPE>
+        <ID>Ledgers</ID>
+    </HEADER>
+    <BODY>
+        <DESC>
+            <STATICVARIABLES>
+                <SVEXPORTFORMAT>$$SysName:XML</SVEXPORTFORMAT>
+                <SVCURRENTCOMPANY>{EscapeXml(_request.companyname)}</SVCURRENTCOMPANY>
+                <SVFROMDATE TYPE=""Date"">{_request.yearstartdate}</SVFROMDATE>
+                <SVTODATE TYPE=""Date"">{_request.yearenddate}</SVTODATE>
+            </STATICVARIABLES>
+            <TDL>
+                <TDLMESSAGE>
+                    <COLLECTION NAME=""Ledgers"">
+                        <TYPE>Ledger</TYPE>
+                        <NATIVEMETHOD>Name</NATIVEMETHOD>
+                        <NATIVEMETHOD>Parent</NATIVEMETHOD>
+                        <NATIVEMETHOD>ClosingBalance</NATIVEMETHOD>
+                        <NATIVEMETHOD>OpeningBalance</NATIVEMETHOD>
+                        <FILTERS>Ledgerfilter</FILTERS>
+                    </COLLECTION>
+                    <SYSTEM TYPE=""Formulae"" NAME=""Ledgerfilter"">$Name=""{EscapeXml(ledgerName)}""</SYSTEM>
+                </TDLMESSAGE>
+            </TDL>
+        </DESC>
+    </BODY>
+</ENVELOPE>";
+
+            var ledger = XDocument.Parse(await SendRequestToTally(balanceRequest)).Descendants("LEDGER").FirstOrDefault();
+            return (vouchers,
+                ParseRatioValue(ledger?.Descendants("OPENINGBALANCE").FirstOrDefault()?.Value?.Trim()),
+                ParseRatioValue(ledger?.Descendants("CLOSINGBALANCE").FirstOrDefault()?.Value?.Trim()));
+        }
+
         public async Task<string> GetStockSummary(TallyRequestModel _request)
         {
             var xmlRequest = $@"

@@ -91,7 +91,7 @@ namespace Welnovel.Services
 
                         // Opening balance: "To" or "By" determined by normal side
                         table.Cell().Text(fromDate.ToString("d-MMM-yy"));
-                        table.Cell().Text("To Opening Balance");
+                        table.Cell().Text(openingIsDebit ? "To Opening Balance" : "By Opening Balance");
                         table.Cell().Text("");
                         table.Cell().AlignRight().Text(openingIsDebit ? Math.Abs(openingBalance).ToString("N2") : "");
                         table.Cell().AlignRight().Text(!openingIsDebit ? openingBalance.ToString("N2") : "");

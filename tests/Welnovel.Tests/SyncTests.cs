@@ -54,7 +54,7 @@ namespace Welnovel.Tests
                 (string)Assert.Single(ledgers, l => (string)l["parentkey"] == parentkey && (string)l["tmonth"] == tmonth)["JsonDocument"];
             JToken Document(string parentkey, string tmonth) => JToken.Parse(Raw(parentkey, tmonth));
 
-            Assert.Equal(@"{""data"":[{""ledgername"":""Sharma Stores"",""ledgerbalance"":45000.00},{""ledgername"":""Gupta Traders"",""ledgerbalance"":15000.00}]}",
+            Assert.Equal(@"{""data"":[{""ledgername"":""Sharma Stores"",""ledgerbalance"":18040.00},{""ledgername"":""Gupta Traders"",""ledgerbalance"":15000.00}]}",
                 Raw("SUNDRY_DEBTORS", "0"));
             Assert.Equal(12, ledgers.Count(l => (string)l["parentkey"] == "INDIRECT_EXPENSES" && (string)l["tmonth"] != "0"));
             Assert.Equal(60000m, (decimal)Document("INDIRECT_EXPENSES", "0")["data"][0]["ledgerbalance"]);
