@@ -75,8 +75,7 @@ namespace QuestPDF.Fluent
             setup.LeftMargin = setup.RightMargin = Unit.FromPoint(_margin);
             setup.HeaderDistance = setup.FooterDistance = Unit.FromPoint(_margin);
             // The header and footer sit inside the margin, as the body does; the body starts
-            // below the header and ends above the footer (MigraDoc moves it further where the
-            // header is taller).
+            // below the header and ends above the footer.
             setup.TopMargin = Unit.FromPoint(_margin + _header.Height(normal.Font.Size.Point));
             setup.BottomMargin = Unit.FromPoint(_margin + _footer.Height(normal.Font.Size.Point));
 
