@@ -26,18 +26,18 @@ namespace Welnovel.Tests
             int port = FreePort();
             Start("WebApi", port, _webApiLines);
             Properties.Settings.Default["ApiBaseUrl"] = $"http://localhost:{port}/api/";
-            TallyDataFolder = Path.Combine(Path.GetDirectoryName(Start("TallyServer", 9000, new List<string>())), "data");
+            TallyDataFolder = Path.Combine(Path.GetDirectoryName(Start("TallyServer", 9000, null)), "data");
         }
 
         public string TallyDataFolder { get; }
 
         /// <summary>
         /// The JSON bodies that the back office took on this path (for example "/api/Job/CreateNewLedger")
-        /// with this reply status; waits a moment for them to reach the console.
+        /// and answered 200; waits a moment for at least so many to reach the console.
         /// </summary>
-        public List<JObject> Requests(string path, int status = 200, int atLeast = 1)
+        public List<JObject> Requests(string path, int atLeast)
         {
-            string prefix = $"POST {path} -> {status} ";
+            string prefix = $"POST {path} -> 200 ";
             for (int waited = 0; ; waited += 100)
             {
                 List<JObject> found;
@@ -65,7 +65,7 @@ namespace Welnovel.Tests
                     RedirectStandardError = true
                 }
             };
-            process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
+            process.OutputDataReceived += (s, e) => { if (e.Data != null && lines != null) lock (lines) lines.Add(e.Data); };
             process.Start();
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
