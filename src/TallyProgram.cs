@@ -40,7 +40,8 @@ namespace Welnovel
         private static string RemoveInvalidXmlChars(string text)
         {
             if (string.IsNullOrEmpty(text)) return text;
-            return new string(text.Where(c => c == 0x9 || c == 0xA || c == 0xD || (c >= 0x20 && c <= 0xD7FF) || (c >= 0xE000 && c <= 0xFFFD)).ToArray());
+            return new string(text.Where((c, i) => c == 0x9 || c == 0xA || c == 0xD || (c >= 0x20 && c <= 0xD7FF) || (c >= 0xE000 && c <= 0xFFFD)
+                || char.IsSurrogatePair(text, i) || (i > 0 && char.IsSurrogatePair(text, i - 1))).ToArray());
         }
 
         private static string EscapeXml(string value)
@@ -787,7 +788,7 @@ namespace Welnovel
                     // These groups have their sign flipped to make the balance positive in the
                     // direction the back office expects. A raw balance of -2500 becomes 2500.
                     if (parentkey == "SUNDRY_DEBTORS" || parentkey == "SUNDRY_CREDITORS"
-                        || parentkey == "BANK_ACCOUNTS" || parentkey == "CASH_IN_HAND" || parentkey == "LOANS_LIABILITY" || parentkey == "INDIRECT_EXPENSES")
+                        || parentkey == "BANK_ACCOUNTS" || parentkey == "CASH_IN_HAND" || parentkey == "LOANS_LIABILITY" || parentkey == "INDIRECT_EXPENSES" || parentkey == "DIRECT_EXPENSES")
                     {
 
 
@@ -997,7 +998,7 @@ namespace Welnovel
 
         var ledgerDataModel = new LedgerData
         {
-            tmonth = _request.tmonth,
+            tmonth = "0",
             ClientMasterId = _request.clientmasterid,
             FinancialYearId = _request.financialyearid,
             parentkey = "PARTY_CONTACTS",

@@ -89,6 +89,8 @@ namespace Welnovel.Services
                 // them changes the request the server receives.
                 var requestPayload = new
                 {
+                    Username = username,
+                    Password = password,
                     TallyCompanyName = tallyCompanyName,
                     CompanyMasterId = companyMasterId
                 };

@@ -114,12 +114,12 @@ namespace Welnovel.Services
                 @"[\x00-\x08\x0B\x0C\x0E-\x1F]",
                 "");
 
-            // Drops each UDF:*.LIST element together with its content, matching lazily so that
-            // removal stops at the first closing UDF .LIST tag; this runs before parsing, so their
-            // namespace prefix never reaches XDocument.Parse.
+            // Drops each UDF:*.LIST element together with its content, counting nested UDF .LIST
+            // elements so that removal stops at the closing tag that matches the opening one; this
+            // runs before parsing, so their namespace prefix never reaches XDocument.Parse.
             xml = System.Text.RegularExpressions.Regex.Replace(
                 xml,
-                @"<UDF:[^>]+\.LIST\b[\s\S]*?</UDF:[^>]+\.LIST>",
+                @"<UDF:[^>]+\.LIST\b(?>(?<open><UDF:[^>]+\.LIST\b)|(?<-open></UDF:[^>]+\.LIST>)|(?!</UDF:[^>]+\.LIST>)[\s\S])*?</UDF:[^>]+\.LIST>(?(open)(?!))",
                 "",
                 System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
@@ -256,10 +256,11 @@ namespace Welnovel.Services
             // the catch above turns that into "[]".
             if (string.IsNullOrEmpty(text)) return text;
 
-            return new string(text.Where(c =>
+            return new string(text.Where((c, i) =>
                 c == 0x9 || c == 0xA || c == 0xD || // allowed control chars
                 (c >= 0x20 && c <= 0xD7FF) ||
-                (c >= 0xE000 && c <= 0xFFFD)
+                (c >= 0xE000 && c <= 0xFFFD) ||
+                char.IsSurrogatePair(text, i) || (i > 0 && char.IsSurrogatePair(text, i - 1)) // both halves of a pair
             ).ToArray());
         }
 

@@ -10,8 +10,12 @@ namespace Welnovel.Tests
     public class BackOfficeTests
     {
         private readonly string _apiBaseUrl = Properties.Settings.Default.ApiBaseUrl;
+        private readonly StandIns _standIns;
 
-        public BackOfficeTests(StandIns standIns) { }
+        public BackOfficeTests(StandIns standIns)
+        {
+            _standIns = standIns;
+        }
 
         [Fact]
         public async Task LogInTakesTheRightPasswordOnly()
@@ -50,6 +54,8 @@ namespace Welnovel.Tests
                     Assert.True(created.status, created.message);
                     Assert.Contains(await companyService.LoadCompanyListAsync(1), c => c.tallyname == name);
                 }
+                Assert.All(_standIns.Requests("/api/Client/CreateNewClient", atLeast: 2),
+                    r => Assert.Equal(("admin", "admin123"), ((string)r["Username"], (string)r["Password"])));
 
                 Assert.False(await companyService.CheckCompanyClientLimitAsync(1));
                 var refused = await authService.CreateCompanyAndUserAsync("admin", "admin123", "East Stores", 1);

@@ -58,6 +58,7 @@ namespace Welnovel.Tests
                 Raw("SUNDRY_DEBTORS", "0"));
             Assert.Equal(12, ledgers.Count(l => (string)l["parentkey"] == "INDIRECT_EXPENSES" && (string)l["tmonth"] != "0"));
             Assert.Equal(60000m, (decimal)Document("INDIRECT_EXPENSES", "0")["data"][0]["ledgerbalance"]);
+            Assert.Equal(8000m, (decimal)Document("DIRECT_EXPENSES", "4")["data"][0]["ledgerbalance"]);
 
             var sale = Document("SALES_ACCOUNTS", "4")[0];
             Assert.Equal("Sharma Stores", (string)sale["partyledgername"]);
