@@ -1,10 +1,5 @@
 using QuestPDF.Infrastructure;
 using System;
-using System.Diagnostics.Tracing;
-using System.Net.Http.Headers;
-using System.Runtime.InteropServices.ComTypes;
-using System.Runtime.Remoting.Channels;
-using System.Security.Policy;
 using System.Windows.Forms;
 
 namespace Welnovel

@@ -2,7 +2,6 @@ using System;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
-using System.Drawing.Text;
 using Newtonsoft.Json;
 using Welnovel.Models;
 
@@ -12,7 +11,7 @@ namespace Welnovel.Services
     /// Each Create call posts its model as JSON and reports only true or false. Response bodies go
     /// to the console and are not returned.
     /// </summary>
-    public  class LanberoApiService
+    public class LanberoApiService
     {
         /// <summary>
         /// Must end with "/" because the endpoint paths below are appended with no separator.
