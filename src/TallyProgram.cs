@@ -29,7 +29,7 @@ namespace Welnovel
         {
             if (string.IsNullOrWhiteSpace(json)) return true;
             var trimmed = json.Trim();
-            return trimmed == "{}" || trimmed == "[]" || trimmed == "{\"data\":[]}" || string.IsNullOrWhiteSpace(json);
+            return trimmed == "{}" || trimmed == "[]" || trimmed == "{\"data\":[]}";
         }
 
         /// <summary>
@@ -74,15 +74,7 @@ namespace Welnovel
                     yearstartdate = month.YearStartDate,
                     yearenddate = month.YearEndDate,
                     financialyearid = yearmodel.financialyearid
-
                 };
-
-                request.startdate = month.StartDate;
-                request.enddate = month.EndDate;
-                request.tmonth = month.MonthNumber.ToString();
-                request.yearstartdate = month.YearStartDate;
-                request.yearenddate = month.YearEndDate;
-
 
                 // Every step is awaited in turn, so an exception from any report stops the rest of
                 // this month and all later months. Uploads that already finished are kept.
@@ -99,7 +91,7 @@ namespace Welnovel
                 // repeating them would upload the same data twelve times.
                 if (!syncedonce)
                 {
-                    LogService.Log($"Performing yearly sync (once per company)");
+                    LogService.Log("Performing yearly sync (once per company)");
 
 
                     await GetRatioAnalysis(request, "Y");
@@ -372,7 +364,7 @@ namespace Welnovel
             };
 
 
-            var created = await lanberoApi.CreateLedgerAsync(ledgerDataModel);
+            await lanberoApi.CreateLedgerAsync(ledgerDataModel);
             return responseData;
 
 
@@ -447,9 +439,7 @@ namespace Welnovel
                         case "nett profit":
                             // The ratio value still has its suffix here, so Dr marks a loss and
                             // the profit is stored as a negative. For example, "1,200.00 Dr" is
-                            // stored as -1200 and "1,200.00 Cr" as 1200. The isCr flag does not
-                            // change the result.
-                            bool isCr = value.EndsWith("Cr", StringComparison.OrdinalIgnoreCase);
+                            // stored as -1200 and "1,200.00 Cr" as 1200.
                             bool isDr = value.EndsWith("Dr", StringComparison.OrdinalIgnoreCase);
 
                             if (isDr)
@@ -490,7 +480,7 @@ namespace Welnovel
             // the same financial year.
             model.tmonth = datedef == "M" ? _request.tmonth : "0";
             model.financialyearid = _request.financialyearid;
-            var created = await lanberoApi.CreateRatioAnalysisAsync(model);
+            await lanberoApi.CreateRatioAnalysisAsync(model);
 
             return responseData;
         }
@@ -1200,9 +1190,6 @@ namespace Welnovel
                     return 0;
                 }
 
-                // Handle Cr/Dr suffix
-                bool isCr = value.EndsWith("Cr", StringComparison.OrdinalIgnoreCase);
-                bool isDr = value.EndsWith("Dr", StringComparison.OrdinalIgnoreCase);
                 // The Cr and Dr suffixes are removed without changing the sign, so "500 Cr" and
                 // "500 Dr" both give 500. Callers that need a sign must read the suffix from the
                 // raw text themselves, as the nett profit case does.

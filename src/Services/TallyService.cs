@@ -16,19 +16,15 @@ namespace Welnovel.Services
             List<FinancialMonth> months = new List<FinancialMonth>();
             DateTime today = DateTime.Today;
 
-            int currentFinYearStart = _model.startdate.Year;
-
             DateTime finStartDate = _model.startdate;
             DateTime finEndDate = _model.enddate;
-
-            DateTime start = finStartDate;
 
             // Walks month by month from the year start up to today or the year end, whichever
             // comes first, so a year that has not yet ended gives only the months so far. With a
             // start date of 1 Apr and a today of 15 Jun, this gives April, May and June. Because
             // AddMonths keeps the day, a start date on the 31st can clamp to the 30th and stay
             // there.
-            for (DateTime current = start; current <= today && current <= finEndDate; current = current.AddMonths(1))
+            for (DateTime current = finStartDate; current <= today && current <= finEndDate; current = current.AddMonths(1))
             {
                 DateTime monthStart = new DateTime(current.Year, current.Month, 1);
                 // One day before the first of the next month; for February 2024 that is
@@ -101,15 +97,15 @@ namespace Welnovel.Services
         {
             // Strips character references to code point 4, in decimal or hex and with any leading
             // zeros; XML 1.0 rejects such a reference and XDocument.Parse would throw on it.
-            xml = System.Text.RegularExpressions.Regex.Replace(
+            xml = Regex.Replace(
                     xml,
                     @"&#x?0*4;",
                     "",
-                    System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                    RegexOptions.IgnoreCase);
 
             // Removes raw control characters other than tab, LF and CR, which XDocument.Parse
             // rejects in XML 1.0 text.
-            xml = System.Text.RegularExpressions.Regex.Replace(
+            xml = Regex.Replace(
                 xml,
                 @"[\x00-\x08\x0B\x0C\x0E-\x1F]",
                 "");
@@ -117,11 +113,11 @@ namespace Welnovel.Services
             // Drops each UDF:*.LIST element together with its content, counting nested UDF .LIST
             // elements so that removal stops at the closing tag that matches the opening one; this
             // runs before parsing, so their namespace prefix never reaches XDocument.Parse.
-            xml = System.Text.RegularExpressions.Regex.Replace(
+            xml = Regex.Replace(
                 xml,
                 @"<UDF:[^>]+\.LIST\b(?>(?<open><UDF:[^>]+\.LIST\b)|(?<-open></UDF:[^>]+\.LIST>)|(?!</UDF:[^>]+\.LIST>)[\s\S])*?</UDF:[^>]+\.LIST>(?(open)(?!))",
                 "",
-                System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                RegexOptions.IgnoreCase);
 
             var doc = XDocument.Parse(xml);
             var vouchers = doc.Descendants("VOUCHER");
@@ -267,14 +263,14 @@ namespace Welnovel.Services
         public string ParsePurchaseVouchers(string xml)
         {
             // step 1: remove control chars & UDF:.LIST wrappers
-            xml = System.Text.RegularExpressions.Regex.Replace(
+            xml = Regex.Replace(
                 xml, @"&#x?0*4;", "",
-                System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            xml = System.Text.RegularExpressions.Regex.Replace(
+                RegexOptions.IgnoreCase);
+            xml = Regex.Replace(
                 xml, @"[\x00-\x08\x0B\x0C\x0E-\x1F]", "");
-            xml = System.Text.RegularExpressions.Regex.Replace(
+            xml = Regex.Replace(
                 xml, @"<UDF:[^>]+\.LIST\b[\s\S]*?</UDF:[^>]+\.LIST>", "",
-                System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                RegexOptions.IgnoreCase);
 
             // remove simple UDF:*.LIST containers (even nested) — do repeated passes until no change
             string udfListPattern = @"<UDF:[^>]+\.LIST>(?:(?!<UDF:)[\s\S])*?</UDF:[^>]+\.LIST>";
@@ -282,11 +278,11 @@ namespace Welnovel.Services
             do
             {
                 prev = xml;
-                xml = System.Text.RegularExpressions.Regex.Replace(xml, udfListPattern, "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                xml = Regex.Replace(xml, udfListPattern, "", RegexOptions.IgnoreCase);
             } while (xml != prev);
 
             // now strip any remaining UDF tags (non-LIST wrappers too)
-            xml = System.Text.RegularExpressions.Regex.Replace(xml, @"</?UDF:[^>]+>", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            xml = Regex.Replace(xml, @"</?UDF:[^>]+>", "", RegexOptions.IgnoreCase);
 
             var doc = XDocument.Parse(xml);
             var vouchers = doc.Descendants("VOUCHER");
