@@ -34,8 +34,8 @@ namespace Welnovel
 
         /// <summary>
         /// Keeps only the characters that XML 1.0 allows, so XDocument.Parse does not reject
-        /// control characters that can appear in ledger text. Surrogate code units (0xD800 to
-        /// 0xDFFF) are also removed, which drops any character outside the BMP.
+        /// control characters that can appear in ledger text. Both halves of a surrogate pair are
+        /// kept, so characters outside the BMP stay; a lone half is removed.
         /// </summary>
         private static string RemoveInvalidXmlChars(string text)
         {
@@ -681,7 +681,7 @@ namespace Welnovel
             var startdate = datedef == "Y" ? _request.yearstartdate : _request.startdate;
             var enddate = datedef == "Y" ? _request.yearenddate : _request.enddate;
             string xmlRequest = "";
-            // Debtors and creditors use CHILOF with BELONGSTO, which pulls in ledgers from nested
+            // Debtors and creditors use CHILDOF with BELONGSTO, which pulls in ledgers from nested
             // sub-groups. The other groups match only ledgers whose direct parent is the group.
             if (parentkey == "SUNDRY_DEBTORS" || parentkey == "SUNDRY_CREDITORS")
             {

@@ -31,7 +31,7 @@ namespace Welnovel.Services
             decimal openingBalance, List<LedgerLine> voucherLines,
             decimal closingBalance, string outputPath)
         {
-            // ----- Step 1: Determine normal side of opening balance -----
+            // Normal side of the opening balance
             bool openingIsDebit = openingBalance < 0;
             // A negative opening balance is added to debits as its absolute value, and zero or
             // positive is added to credits. E.g. opening −500, debits 1,000 and credits 300 give

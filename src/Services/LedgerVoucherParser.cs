@@ -20,7 +20,7 @@ namespace Welnovel.Services
 
             var lines = new List<LedgerLine>();
 
-            // Let's iterate over DOCUMENT root children
+            // The root's children, in document order
             var root = doc.DocumentElement;
 
             DateTime? currentDate = null;

@@ -262,7 +262,7 @@ namespace Welnovel.Services
 
         public string ParsePurchaseVouchers(string xml)
         {
-            // step 1: remove control chars & UDF:.LIST wrappers
+            // Remove control chars & UDF:.LIST wrappers
             xml = Regex.Replace(
                 xml, @"&#x?0*4;", "",
                 RegexOptions.IgnoreCase);
