@@ -84,7 +84,7 @@ namespace Welnovel
                 await GetLedgerDetailsParse(request, "INDIRECT_EXPENSES", "Indirect Expenses", "M");
                 await GetLedgerDetailsParse(request, "DIRECT_EXPENSES", "Direct Expenses", "M");
                 await GetSalesAccount(request);
-                await GetPaymentsAccount(request);
+                await GetReceiptsAccount(request);
 
                 // The year-wide reports are fetched only on the first pass. They use yearstartdate
                 // and yearenddate, which the month loop treats as the same for every month, so
@@ -1003,7 +1003,7 @@ namespace Welnovel
 
     }
 
-    public async Task<string> GetPaymentsAccount(TallyRequestModel _request)
+    public async Task<string> GetReceiptsAccount(TallyRequestModel _request)
     {
         var xmlRequest = $@"
 <ENVELOPE>
